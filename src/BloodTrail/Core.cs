@@ -17,7 +17,6 @@ using Vintagestory.API.Client;
 using Vintagestory.API.Common;
 using Vintagestory.API.Datastructures;
 using Vintagestory.API.Server;
-using Vintagestory.API.Util;
 using static BloodTrail.src.Config.ClientServerConfigSync;
 
 namespace BloodTrail;

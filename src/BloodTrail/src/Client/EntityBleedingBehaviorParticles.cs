@@ -1,8 +1,6 @@
-using Code.Client;
 using System;
 using System.Collections.Generic;
 using BloodTrail.src.Server;
-using BloodTrail.src.Core;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;

@@ -16,6 +16,16 @@ namespace BloodTrail.src.Config
             set { _bleedingChance = Math.Clamp(value, 0, 100); }
         }
 
+        public bool BleedDamageEnabled { get; set; } = true;
+        /// <summary>
+        /// Seconds between two bleed damages.
+        /// </summary>
+        public float BleedDamageTick { get; set; } = 1;
+        /// <summary>
+        /// Health taken at each bleed damage.
+        /// </summary>
+        public float BleedDamage { get; set; } = 1;
+
         public ConfigServer(ICoreAPI api, ConfigServer previousConfig = null)
         {
             if (previousConfig == null)
@@ -27,6 +37,9 @@ namespace BloodTrail.src.Config
             CausedByPlayer = previousConfig.CausedByPlayer;
             DamageThreshold = previousConfig.DamageThreshold;
             BleedingChance = previousConfig.BleedingChance;
+            BleedDamageEnabled = previousConfig.BleedDamageEnabled;
+            BleedDamageTick = previousConfig.BleedDamageTick;
+            BleedDamage = previousConfig.BleedDamage;
         }
     }
 }

@@ -1,0 +1,8 @@
+/*
+ * Marks the settings classes (ConfigServer, ConfigClient) that ModConfig reads, writes and clones.
+ */
+namespace BloodTrail.src.Config;
+
+public interface IModConfig
+{
+}
