@@ -1,9 +1,15 @@
 /*
- * J1 and J2: the settings files read at start on each side, and the server's settings sent to a
- * joining player.
+ * J1, J2, J8 and J9: the settings files read at start on each side, the server's settings sent to a
+ * joining player and sent back from a client's server settings page, and ConfigLib's pages.
  */
 using System.IO;
+using System.Linq;
+using BloodTrail.src.Config;
+using ConfigLib;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Vintagestory.API.Config;
+using Vintagestory.StandIn;
 using Xunit;
 
 namespace BloodTrail.Tests;
@@ -44,5 +50,43 @@ public class SettingsTests : GameTest
         Assert.NotSame(Core.ConfigServer, Core.OriginalConfigServer);
         Assert.Equal(7, Core.ConfigServer.BleedingDuration);
         Assert.Equal(40, Core.OriginalConfigServer.BleedingChance);
+    }
+
+    [Fact]
+    public void ServerSettingsSavedOnAClientReachTheServerOnlyFromAnAdministrator()
+    {
+        Start();
+        static void Save(string settings) => ClientServerConfigSync.clientChannel.SendPacket(new ClientServerConfigSync.NetworkApiConfigClientServerSync { ConfigData = settings });
+        Save(JsonConvert.SerializeObject(new ConfigServer(null) { BleedingDuration = 5 }));
+        Assert.Equal(5, Core.ConfigServer.BleedingDuration);
+        Assert.Equal(5, Core.OriginalConfigServer.BleedingDuration);
+        Assert.Equal(5, (int)Read(ServerFile)["BleedingDuration"]);
+
+        var settings = Core.ConfigServer;
+        Player.IsAdmin = false;
+        Save("{\"BleedingDuration\": 9}");
+        Assert.Equal(Lang.Get("bloodtrail:missing-permission"), Player.Chat.Single());
+        Assert.NotEqual("bloodtrail:missing-permission", Player.Chat.Single());
+        Player.IsAdmin = true;
+        Save("");
+        Assert.Same(settings, Core.ConfigServer);
+        Assert.Equal(5, (int)Read(ServerFile)["BleedingDuration"]);
+    }
+
+    [Fact]
+    public void ConfigLibHasTwoPagesTitledWithALabelAndHintForEachField()
+    {
+        Start(mods: "configlib");
+        foreach (var side in new GameSide[] { Game.Server, Game.Client })
+        {
+            Assert.Equal(["Blood Trail: server settings", "Blood Trail: client settings"], side.GetModSystem<ConfigLibModSystem>().Pages.Keys);
+        }
+
+        var fields = typeof(ConfigClient).GetProperties().Select(property => property.Name)
+            .Concat(["BleedingDuration", "CausedByPlayer", "DamageThreshold", "BleedingChance"]);
+        foreach (var key in fields.SelectMany(name => new[] { "bloodtrail:Config.Setting." + name, "bloodtrail:Config.Hint." + name }))
+        {
+            Assert.NotEqual(key, Lang.Get(key));
+        }
     }
 }

@@ -1,5 +1,6 @@
 using ConfigLib;
 using ImGuiNET;
+using Newtonsoft.Json;
 using Vintagestory.API.Common;
 using Vintagestory.API.Config;
 
@@ -21,6 +22,8 @@ namespace BloodTrail.src.Config
             if (buttons.Save)
             {
                 ModConfig.WriteConfig(api, Core.ConfigServerName, Core.ConfigServer);
+                if (api.Side == EnumAppSide.Client)
+                    ClientServerConfigSync.clientChannel.SendPacket(new ClientServerConfigSync.NetworkApiConfigClientServerSync() { ConfigData = JsonConvert.SerializeObject(Core.ConfigServer) });
             }
 
             if (buttons.Restore)
