@@ -120,11 +120,13 @@ public class Core : ModSystem
         // they are reset here.
         BloodTrailTickManager.Dispose();
 
-        // Unregister IMM listener on the main thread.
+        // Unregister IMM listener on the main thread. The listener is copied before the field is
+        // cleared, so the queued task unregisters it rather than null.
         if (_immListener != null && Api != null)
         {
+            var immListener = _immListener;
             Api.Event.EnqueueMainThreadTask(
-                () => Api.Event.UnregisterEventBusListener(_immListener),
+                () => Api.Event.UnregisterEventBusListener(immListener),
                 "Unregister IMM listener");
             _immListener = null;
         }

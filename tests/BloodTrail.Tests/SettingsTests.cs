@@ -1,6 +1,7 @@
 /*
- * J1, J2, J8 and J9: the settings files read at start on each side, the server's settings sent to a
- * joining player and sent back from a client's server settings page, and ConfigLib's pages.
+ * J1, J2, J8 to J11: the settings files read at start on each side, the server's settings sent to a
+ * joining player and sent back from a client's server settings page, ConfigLib's pages, the live
+ * reload, and the shutdown of the reload listener and the damage tick.
  */
 using System.IO;
 using System.Linq;
@@ -88,5 +89,35 @@ public class SettingsTests : GameTest
         {
             Assert.NotEqual(key, Lang.Get(key));
         }
+    }
+
+    [Fact]
+    public void LiveReloadPutsTheEditedFilesInForce()
+    {
+        Start(mods: "integratedmodmanager");
+        File.WriteAllText(ServerFile, "{\"BleedingDuration\": 4}");
+        File.WriteAllText(ClientFile, "{\"BleedTickInMS\": 60}");
+        Game.Server.PushEvent("imm.bloodtrail");
+        Game.Client.PushEvent("imm.bloodtrail");
+
+        Assert.Equal(4, Core.ConfigServer.BleedingDuration);
+        Assert.Equal(4, Core.OriginalConfigServer.BleedingDuration);
+        Assert.Equal(60, Core.ConfigClient.BleedTickInMS);
+    }
+
+    [Fact]
+    public void ShutdownStopsTheDamageTickAndTheReloadListener()
+    {
+        Start("{\"BleedDamageTick\": 0.1}", mods: "integratedmodmanager");
+        Hit(5);
+        Assert.True(Game.RunUntil(() => Health < 15, 1));
+        Game.Shutdown();
+        var health = Health;
+        Game.RunFor(0.3);
+        Assert.Equal(health, Health);
+
+        File.WriteAllText(ClientFile, "{\"BleedTickInMS\": 60}");
+        Game.Client.PushEvent("imm.bloodtrail");
+        Assert.Equal(80, Core.ConfigClient.BleedTickInMS);
     }
 }
