@@ -75,7 +75,7 @@ public class TrailTests : GameTest
     [Fact]
     public void TrailEndsAfterDeath()
     {
-        Start(client: "{\"BleedDurationAfterDeath\": 0.3, \"BleedTickInMS\": 50}");
+        Start("{\"BleedingDuration\": 1}", "{\"BleedDurationAfterDeath\": 0.3, \"BleedTickInMS\": 50}");
         Hit(5);
         Walk(0.3);
         Hit(20);
@@ -83,6 +83,18 @@ public class TrailTests : GameTest
         var trail = Game.Client.Particles.Count;
         Walk(0.3);
         Assert.Equal(trail, Game.Client.Particles.Count);
+
+        // Brought back to life and wounded again, it leaves the full trail after its next death.
+        Assert.True(Game.RunUntil(() => !Bleeding(Creature.ClientCopy), 2));
+        Creature.Alive = Creature.ClientCopy.Alive = true;
+        Creature.WatchedAttributes.GetTreeAttribute("health").SetFloat("currenthealth", 20);
+        Hit(5);
+        Walk(0.3);
+        Hit(20);
+        Walk(0.1);
+        trail = Game.Client.Particles.Count;
+        Walk(0.1);
+        Assert.True(Game.Client.Particles.Count > trail);
     }
 
     [Fact]

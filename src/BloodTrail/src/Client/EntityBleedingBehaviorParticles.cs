@@ -57,6 +57,7 @@ internal class EntityBleedingBehaviorParticles(Entity entity) : EntityBehavior(e
         {
             bloodDropPos = new List<Vec3d>();
             timerTickCounter = -1;
+            deadTickDuration = 0;
             particleTimer = entity.Api.World.RegisterGameTickListener(bloodTick, Core.ConfigClient.BleedTickInMS);
         }
     }

@@ -22,8 +22,9 @@ namespace BloodTrail.src.Config
                     GenerateConfig(api, jsonConfig, config);
                 }
             }
-            catch
+            catch (Exception e)
             {
+                api.Logger.Error($"[BloodTrail] {jsonConfig} could not be read and is replaced by defaults: {e.Message}");
                 GenerateConfig<T>(api, jsonConfig);
                 config = LoadConfig<T>(api, jsonConfig);
             }

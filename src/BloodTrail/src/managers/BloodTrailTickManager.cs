@@ -77,13 +77,15 @@ public static class BloodTrailTickManager
 
     public static void Dispose()
     {
+        // A registration still queued sets the id before the removal queued below reads it.
+        var listenerQueued = tickRegistered;
         if (tickRegistered)
         {
             // With the flag reset, a later Register creates a fresh listener.
             tickRegistered = false;
         }
 
-        if (tickListenerId != -1)
+        if (listenerQueued || tickListenerId != -1)
         {
             Core.Api.Event.EnqueueMainThreadTask(() =>
             {
