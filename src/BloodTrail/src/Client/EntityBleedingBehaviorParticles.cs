@@ -4,12 +4,10 @@ using BloodTrail.src.Server;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
+using Vintagestory.API.Datastructures;
 using Vintagestory.API.MathTools;
 
 namespace BloodTrail.src.Client;
-
-using Vintagestory.API.Common;
-using Vintagestory.API.Datastructures;
 
 internal class EntityBleedingBehaviorParticles(Entity entity) : EntityBehavior(entity)
 {
@@ -102,10 +100,10 @@ internal class EntityBleedingBehaviorParticles(Entity entity) : EntityBehavior(e
     {
         var distance = pos.ToVec3d().DistanceTo(entity.Pos.XYZ);
 
-        var blockight = entity.World.BlockAccessor.GetBlock(pos);
-        var blockRenderheight = GetBlockRenderHeight(blockight, pos);
+        var block = entity.World.BlockAccessor.GetBlock(pos);
+        var blockRenderHeight = GetBlockRenderHeight(block, pos);
         var posX = entity.Pos.X;
-        var posY = pos.Y + blockRenderheight;
+        var posY = pos.Y + blockRenderHeight;
         var posZ = entity.Pos.Z + (RAND.NextDouble() * 0.4);
 
         var bloodDropPosVec = new Vec3d(posX, posY, posZ);
@@ -114,22 +112,22 @@ internal class EntityBleedingBehaviorParticles(Entity entity) : EntityBehavior(e
 
         bloodDropPos.Add(bloodDropPosVec);
 
-        var roundedBloodDuration = GetBloodDuration();
-        var roundedMinBloodAmount = GetMinBloodAmount();
-        var roundedMaxBloodAmount = GetMaxBloodAmount();
+        var bloodDuration = GetBloodDuration();
+        var minBloodAmount = GetMinBloodAmount();
+        var maxBloodAmount = GetMaxBloodAmount();
         var minBloodSize = GetMinBloodSize();
         var maxBloodSize = GetMaxBloodSize();
         var bloodSpread = Core.ConfigClient.BloodSpread;
 
         var particleProperties = new SimpleParticleProperties(
-            roundedMinBloodAmount,
-            roundedMaxBloodAmount,
+            minBloodAmount,
+            maxBloodAmount,
             GetColor(),
             bloodDropPosVec.SubCopy(RAND.NextDouble() * 0.2 * bloodSpread, 0, RAND.NextDouble() * 0.2 * bloodSpread),
             bloodDropPosVec.AddCopy(RAND.NextDouble() * 0.2 * bloodSpread, 0, RAND.NextDouble() * 0.2 * bloodSpread),
             Vec3f.Zero,
             Vec3f.Zero,
-            roundedBloodDuration,
+            bloodDuration,
             0.0F,
             minBloodSize,
             maxBloodSize,
@@ -158,18 +156,18 @@ internal class EntityBleedingBehaviorParticles(Entity entity) : EntityBehavior(e
 
         if (!liteMode && HasParticleClose(bloodDropPosVec)) return;
 
-        var roundedBloodDuration = GetBloodDuration();
-        var roundedMinBloodAmount = GetMinBloodAmount();
-        var roundedMaxBloodAmount = GetMaxBloodAmount();
+        var bloodDuration = GetBloodDuration();
+        var minBloodAmount = GetMinBloodAmount();
+        var maxBloodAmount = GetMaxBloodAmount();
         var minBloodSize = GetMinBloodSize();
         var maxBloodSize = GetMaxBloodSize();
         var bloodSpread = Core.ConfigClient.BloodSpread;
 
         if (liteMode)
         {
-            roundedBloodDuration = 1;
-            roundedMinBloodAmount = Math.Max(1, (int)Math.Round(roundedMinBloodAmount / 2f));
-            roundedMaxBloodAmount = Math.Max(1, (int)Math.Round(roundedMaxBloodAmount / 2f));
+            bloodDuration = 1;
+            minBloodAmount = Math.Max(1, (int)Math.Round(minBloodAmount / 2f));
+            maxBloodAmount = Math.Max(1, (int)Math.Round(maxBloodAmount / 2f));
         }
         else
         {
@@ -177,14 +175,14 @@ internal class EntityBleedingBehaviorParticles(Entity entity) : EntityBehavior(e
         }
 
         var particleProperties = new SimpleParticleProperties(
-            roundedMinBloodAmount,
-            roundedMaxBloodAmount,
+            minBloodAmount,
+            maxBloodAmount,
             GetColor(),
             bloodDropPosVec,
             bloodDropPosVec.AddCopy(0, 0.2, 0),
             new Vec3f(-1 * bloodSpread, -0.02f, -1 * bloodSpread),
             new Vec3f(1 * bloodSpread, -0.1f, 1 * bloodSpread),
-            roundedBloodDuration,
+            bloodDuration,
             0.5f,
             minBloodSize,
             maxBloodSize,
@@ -285,8 +283,7 @@ internal class EntityBleedingBehaviorParticles(Entity entity) : EntityBehavior(e
 
     private bool HasParticlePassThroughBlock(Block block, BlockPos pos)
     {
-        var blockHitbox = GetBlockHitboxHeight(block, pos);
-        return blockHitbox > 0;
+        return GetBlockHitboxHeight(block, pos) > 0;
     }
 
     private float GetBlockHitboxHeight(Block block, BlockPos pos)
