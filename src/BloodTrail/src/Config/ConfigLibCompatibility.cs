@@ -126,34 +126,30 @@ namespace BloodTrail.src.Config
 
         private bool OnCheckBox(string id, bool value, string name)
         {
-            bool tempAssignableValue = value;
-            ImGui.Checkbox($"{Lang.Get($"{settingPrefix}{name}")}##{name}-{id}", ref tempAssignableValue);
+            ImGui.Checkbox($"{Lang.Get($"{settingPrefix}{name}")}##{name}-{id}", ref value);
             ImGui.SetItemTooltip($"{Lang.Get($"{hintPrefix}{name}")}");
-            return tempAssignableValue;
+            return value;
         }
 
         private int OnInputInt(string id, int value, string name, int minValue = 0)
         {
-            int tempAssignableValue = value;
-            ImGui.InputInt($"{Lang.Get($"{settingPrefix}{name}")}##{name}-{id}", ref tempAssignableValue, 1, 10);
+            ImGui.InputInt($"{Lang.Get($"{settingPrefix}{name}")}##{name}-{id}", ref value, 1, 10);
             ImGui.SetItemTooltip($"{Lang.Get($"{hintPrefix}{name}")}");
-            return tempAssignableValue >= minValue ? tempAssignableValue : minValue;
+            return value >= minValue ? value : minValue;
         }
 
         private float OnInputFloat(string id, float value, string name, float minValue = 0f)
         {
-            float tempAssignableValue = value;
-            ImGui.InputFloat($"{Lang.Get($"{settingPrefix}{name}")}##{name}-{id}", ref tempAssignableValue, 0.01f, 1f);
+            ImGui.InputFloat($"{Lang.Get($"{settingPrefix}{name}")}##{name}-{id}", ref value, 0.01f, 1f);
             ImGui.SetItemTooltip($"{Lang.Get($"{hintPrefix}{name}")}");
-            return tempAssignableValue >= minValue ? tempAssignableValue : minValue;
+            return value >= minValue ? value : minValue;
         }
 
         private System.Numerics.Vector4 OnColorPicker(string id, System.Numerics.Vector4 value, string name)
         {
-            System.Numerics.Vector4 tempAssignableValue = value;
-            ImGui.ColorPicker4($"{Lang.Get($"{settingPrefix}{name}")}##{name}-{id}", ref tempAssignableValue);
+            ImGui.ColorPicker4($"{Lang.Get($"{settingPrefix}{name}")}##{name}-{id}", ref value);
             ImGui.SetItemTooltip($"{Lang.Get($"{hintPrefix}{name}")}");
-            return tempAssignableValue;
+            return value;
         }
     }
 }
