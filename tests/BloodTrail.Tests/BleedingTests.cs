@@ -1,5 +1,5 @@
 /*
- * J3 to J6 on the server: a hit starts bleeding by the settings' rules, bleeding ends a duration
+ * Bleeding on the server: a hit starts bleeding by the settings' rules, bleeding ends a duration
  * after the latest hit, bleed damage over time, and despawn, death and load.
  */
 using System.Collections;

@@ -1,5 +1,5 @@
 /*
- * J12: MyColorUtil's public calls: channel order, clamping, the hex and JSON forms, rainbow and
+ * MyColorUtil's public calls: channel order, clamping, the hex and JSON forms, rainbow and
  * confetti colours.
  */
 using System.Linq;

@@ -1,5 +1,5 @@
 /*
- * J1, J2, J8 to J11: the settings files read at start on each side, the server's settings sent to a
+ * The settings files read at start on each side, the server's settings sent to a
  * joining player and sent back from a client's server settings page, ConfigLib's pages, the live
  * reload, and the shutdown of the reload listener and the damage tick.
  */

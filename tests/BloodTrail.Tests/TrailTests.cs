@@ -1,5 +1,5 @@
 /*
- * J7: the blood trail that a client draws under a bleeding creature: its interval, colour and place,
+ * The blood trail that a client draws under a bleeding creature: its interval, colour and place,
  * amounts and sizes when running, life in rain, snow and low blocks, rainbow and confetti, and its
  * end after death or with the effect off.
  */
